@@ -69,9 +69,13 @@ namespace AppServerStandIn
             return Data;
         }
 
+        /// <summary>
+        /// The names, separated by commas: the contract names no known type for this operation, so
+        /// its result can only be a primitive value.
+        /// </summary>
         public object AS_GetProviderNames()
         {
-            lock (providers) return providers.Keys.ToArray<object>();
+            lock (providers) return string.Join(",", providers.Keys);
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
