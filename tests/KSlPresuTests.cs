@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using AppServerStandIn;
@@ -186,19 +185,14 @@ namespace KSlPresuBD.Tests
             Assert.Equal("Unknown provider Nadie", Assert.Throws<COMException>(() => presu.AS_GetRecords("Nadie", -1, out count, 0, "", ref owner, ref owner)).Message);
         }
 
-        public static IEnumerable<object[]> Reconnecting()
-        {
-            yield return new object[] { "AS_ApplyUpdates" };
-            yield return new object[] { "AS_GetRecords" };
-            yield return new object[] { "AS_DataRequest" };
-            yield return new object[] { "AS_GetProviderNames" };
-            yield return new object[] { "AS_GetParams" };
-            yield return new object[] { "AS_RowRequest" };
-            yield return new object[] { "EjecutarSQL" };
-        }
-
         [Theory]
-        [MemberData(nameof(Reconnecting))]
+        [InlineData("AS_ApplyUpdates")]
+        [InlineData("AS_GetRecords")]
+        [InlineData("AS_DataRequest")]
+        [InlineData("AS_GetProviderNames")]
+        [InlineData("AS_GetParams")]
+        [InlineData("AS_RowRequest")]
+        [InlineData("EjecutarSQL")]
         public void LostChannelReconnectsAndLogsInAgain(string call)
         {
             Login(presu, "secreto");
@@ -208,17 +202,17 @@ namespace KSlPresuBD.Tests
             Login(other, "otra");
             Apply(other, "r");
             other.Dispose();
-            object result =
-                call == "AS_ApplyUpdates" ? presu.AS_ApplyUpdates("Usuarios", "s", 0, out count, ref owner) :
-                call == "AS_GetRecords" ? GetRecords(DBNull.Value) :
-                call == "AS_DataRequest" ? presu.AS_DataRequest("Usuarios", new object[] { "r" }) :
-                call == "AS_GetProviderNames" ? presu.AS_GetProviderNames() :
-                call == "AS_GetParams" ? presu.AS_GetParams("Usuarios", ref owner) :
-                call == "AS_RowRequest" ? presu.AS_RowRequest("Usuarios", "r", 1, ref owner) :
-                presu.EjecutarSQL(new object[] { "r" }, out dataOut, out error);
-            Assert.Equal(new Dictionary<string, object> {
-                ["AS_ApplyUpdates"] = DBNull.Value, ["AS_GetRecords"] = new object[] { "r" }, ["AS_DataRequest"] = new object[] { "r" },
-                ["AS_GetProviderNames"] = "Usuarios", ["AS_GetParams"] = new object[0], ["AS_RowRequest"] = "r", ["EjecutarSQL"] = 0 }[call], result);
+            (object Expected, object Result) pair = call switch
+            {
+                "AS_ApplyUpdates" => (DBNull.Value, presu.AS_ApplyUpdates("Usuarios", "s", 0, out count, ref owner)),
+                "AS_GetRecords" => (new object[] { "r" }, GetRecords(DBNull.Value)),
+                "AS_DataRequest" => (new object[] { "r" }, presu.AS_DataRequest("Usuarios", new object[] { "r" })),
+                "AS_GetProviderNames" => ("Usuarios", presu.AS_GetProviderNames()),
+                "AS_GetParams" => (new object[0], presu.AS_GetParams("Usuarios", ref owner)),
+                "AS_RowRequest" => ("r", presu.AS_RowRequest("Usuarios", "r", 1, ref owner)),
+                _ => (0, presu.EjecutarSQL(new object[] { "r" }, out dataOut, out error)),
+            };
+            Assert.Equal(pair.Expected, pair.Result);
         }
 
         [Fact]
