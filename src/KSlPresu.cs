@@ -90,19 +90,9 @@ namespace KSlPresuBD
             }
             catch (System.TimeoutException ex)
             {
-                // A timeout takes the same reconnect and single retry as a communication error.
-                // The Delta may therefore be applied twice if the server committed it before the
-                // reply was lost.
-                InicializaServer();
-                retVal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retVal == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return retVal;
-                }
+                // A timeout is not retried: the server may have applied the Delta before the reply
+                // was lost, and sending it again would apply it twice.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (System.Exception ex)
             {
@@ -529,12 +519,9 @@ namespace KSlPresuBD
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] pInData = (object[])pDataIN;
-                object[] pOuData;
-                Int32 returnValue = com.EjecutarSQL(pInData, out pOuData, out pStError);
-                pDataOUT = (Object)pOuData;
-                return returnValue;
+                // As in AS_ApplyUpdates, a statement that timed out may already have run, so it is
+                // not sent again.
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using AppServerStandIn;
 using KSlPresuBD;
 using Xunit;
@@ -90,6 +92,19 @@ namespace KSlPresuBD.Tests
             object parameters = new object[] { "x" };
             presu.AS_Execute("Usuarios", "update", ref parameters, ref owner);
             Assert.Equal(new object[] { "x" }, presu.AS_GetParams("Usuarios", ref owner));
+        }
+
+        [Fact]
+        public void TimedOutUpdateIsNotSentAgain()
+        {
+            Login(presu, "secreto");
+            ((IContextChannel)typeof(KSlPresu).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(presu)).OperationTimeout = TimeSpan.FromSeconds(1);
+            // Holding the stand-in's store keeps the update from being applied until the client has timed out.
+            lock (typeof(AppServer).GetField("providers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server))
+            {
+                Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => Apply(presu, "r")).Message);
+            }
+            Assert.Equal(new object[] { "r" }, GetRecords(DBNull.Value));
         }
 
         [Fact]
