@@ -546,13 +546,17 @@ namespace KSlPresuBD
             
         }
         /// <summary>
-        /// This creates a new channel for every call. The previous channel is not closed here, so
-        /// only the latest one is closed by Dispose.
+        /// This creates a new channel for every call. The previous channel is aborted first, so
+        /// a reconnect does not leave it open; Dispose closes the latest one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((System.ServiceModel.ICommunicationObject)com).Abort();
+            }
             com = new ServiceWrapper<IKSlPresuWCF>(valueA, valueB).Channel;
         }
         #region "Estado del canal WCF"
