@@ -13,7 +13,7 @@ namespace KSlPresuBD
     [Guid("386272FF-669F-477C-8554-33CA4718FF80")]
     public interface IKSlPresu
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         Int32 ProgramLogin(Object p_data_in, out object p_data_out, out string p_txtError);
         Int32 Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor(); 
@@ -42,7 +42,7 @@ namespace KSlPresuBD
         /// </summary>
         Object g_data_in, g_data_out;
         string g_Txterror;
-        string g_valueA, g_valueB;
+        string g_host, g_port;
         /// <summary>
         /// This is the user-facing text shown for timeouts and lost channels on calls that do not
         /// retry.
@@ -532,8 +532,8 @@ namespace KSlPresuBD
         private void InicializaServer()
         {
             // Set_Appserver must run before the login so the new login goes over the new channel.
-            // It also stores valueA and valueB again, so later reconnects use the same pair.
-            Set_Appserver(g_valueA, g_valueB); 
+            // It also stores the host and port again, so later reconnects use the same pair.
+            Set_Appserver(g_host, g_port); 
             // InicializaServer replays ProgramLogin with the arguments saved by the last
             // ProgramLogin call. If the first call on this object fails with a communication error
             // or timeout before any login, it logs in with null and the cast inside ProgramLogin
@@ -549,15 +549,15 @@ namespace KSlPresuBD
         /// This creates a new channel for every call. The previous channel is aborted first, so
         /// a reconnect does not leave it open; Dispose closes the latest one.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((System.ServiceModel.ICommunicationObject)com).Abort();
             }
-            com = new ServiceWrapper<IKSlPresuWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKSlPresuWCF>(host, port).Channel;
         }
         #region "Estado del canal WCF"
         private void OnChannelFaulted(object sender, EventArgs e)
