@@ -305,7 +305,7 @@ namespace KSlPresuBD
                 object[] pOuData;
                 Int32 returnValue = com.ProgramLogin(pInData, out pOuData, out p_txtError);
 
-                p_data_out = (Object)pOuData;
+                p_data_out = pOuData;
                 return returnValue;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -318,13 +318,13 @@ namespace KSlPresuBD
                 // of thrown: the result is 0, the output is the boxed integer 0 and the error text
                 // is the exception message. No reconnect is tried here, because reconnecting calls
                 // ProgramLogin itself.
-                p_data_out = (Object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
             catch (System.TimeoutException ex)
             {
-                p_data_out = (Object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
@@ -351,7 +351,7 @@ namespace KSlPresuBD
             {
                 object[] pOuData;
                 Int32 returnValue = com.Generic(p, out pOuData);
-                pDataOUT = (Object)pOuData;
+                pDataOUT = pOuData;
                 return returnValue;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -426,7 +426,7 @@ namespace KSlPresuBD
                 object[] pInData = (object[])pArrPrograma;
                 object[] pOuData;
                 com.BuscarPathProgramaArreglo(pInData, pStParams, pStTipUsua, pStCodUsua, out pOuData);
-                pDataOUT = (Object)pOuData;
+                pDataOUT = pOuData;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -450,8 +450,7 @@ namespace KSlPresuBD
             try
             {
                 object[] pInData = (object[])pDataIN;
-                Int32 returnValue = com.GenerarRMT(pInData);
-                return returnValue;
+                return com.GenerarRMT(pInData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -501,7 +500,7 @@ namespace KSlPresuBD
                 object[] pInData = (object[])pDataIN;
                 object[] pOuData;
                 Int32 returnValue = com.EjecutarSQL(pInData, out pOuData, out pStError);
-                pDataOUT = (Object)pOuData;
+                pDataOUT = pOuData;
                 return returnValue;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -514,7 +513,7 @@ namespace KSlPresuBD
                 object[] pInData = (object[])pDataIN;
                 object[] pOuData;
                 Int32 returnValue = com.EjecutarSQL(pInData, out pOuData, out pStError);
-                pDataOUT = (Object)pOuData;
+                pDataOUT = pOuData;
                 return returnValue;
             }
             catch (System.TimeoutException ex)
